@@ -44,7 +44,7 @@ namespace UploadFile
             this.IdArquivo = this.GetIdArquivo(conn);
 
             using (StringReader sr = new StringReader(
-                EncodingHelper.GetEncoding(BlobArquivo).GetString(BlobArquivo)))
+                EncodingHelper.GetEncoding(BlobArquivo).GetString(BlobArquivo).TrimStart('\uFEFF')))
             {
                 int contador = 0;
                 string line;
@@ -78,7 +78,7 @@ namespace UploadFile
             cmd.Parameters.AddWithValue("@sequencia", sequencia);
             cmd.Parameters.AddWithValue("@nomearquivo", this.NomeArquivo);
             cmd.Parameters.AddWithValue("@linhaarquivo", conteudoLinha);
-            cmd.Parameters.AddWithValue("@usuario", this.Usuario);
+            cmd.Parameters.AddWithValue("@usuario", (object)this.Usuario ?? DBNull.Value);
             cmd.ExecuteNonQuery();
         }
 
