@@ -4,7 +4,6 @@
 set -e
 cd "$(dirname "$0")"
 pg_isready -q || service postgresql start
-until pg_isready -q; do sleep 1; done
 psql_postgres() { su postgres -c "psql -tAc \"$1\""; }
 [ -n "$(psql_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'renleren'")" ] ||
     psql_postgres "CREATE ROLE renleren LOGIN PASSWORD 'renleren'"

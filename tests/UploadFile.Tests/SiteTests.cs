@@ -92,7 +92,7 @@ namespace UploadFile.Tests
             using (var client = new HttpClient())
             {
                 var form = new MultipartFormDataContent();
-                foreach (Match field in Regex.Matches(client.GetStringAsync(Site + query).Result, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                foreach (Match field in Regex.Matches(Get(query), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                     form.Add(new StringContent(field.Groups[2].Value), field.Groups[1].Value);
                 form.Add(new StringContent("Salvar"), "btnSalvar");
                 foreach (var file in files)
