@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -37,8 +38,8 @@ namespace UploadFile.Tests
         public void ImportStoresAllowedFilesLineByLineWithTheirArguments()
         {
             string page = Post("?usuario=7&processo=teste",
-                Tuple.Create(run + "a.txt", Concat(Encoding.UTF8.GetPreamble(), Encoding.UTF8.GetBytes("primeira\nsegunda ç\n"))),
-                Tuple.Create(run + "b.csv", Concat(Encoding.Unicode.GetPreamble(), Encoding.Unicode.GetBytes("um\r\ndois"))),
+                Tuple.Create(run + "a.txt", Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("primeira\nsegunda ç\n")).ToArray()),
+                Tuple.Create(run + "b.csv", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("um\r\ndois")).ToArray()),
                 Tuple.Create(run + "c.pdf", Encoding.UTF8.GetBytes("nada")));
 
             Assert.Contains(run + "a.txt: Arquivo importado com sucesso.", page);
@@ -68,14 +69,6 @@ namespace UploadFile.Tests
         {
             return Convert.ToString(dataProvider.ExecuteScalar("SELECT string_agg(linhaarquivo || '/' || coalesce(usuario::text, ''), '|' ORDER BY sequencia)"
                 + " FROM arquivotextoupload WHERE nomearquivo = '" + nomeArquivo + "'"));
-        }
-
-        private static byte[] Concat(byte[] first, byte[] second)
-        {
-            byte[] result = new byte[first.Length + second.Length];
-            first.CopyTo(result, 0);
-            second.CopyTo(result, first.Length);
-            return result;
         }
 
         private static string Get(string query)
