@@ -90,6 +90,6 @@ public partial class Default : System.Web.UI.Page
     private void WriteMessage(string msg, ProcessStatus status)
     {
         messageList.Controls.Add(new System.Web.UI.LiteralControl(
-            string.Format("<li class=\"{0}\">{1}</li>", status.ToString().ToLower(), msg)));
+            string.Format("<li class=\"{0}\">{1}</li>", status.ToString().ToLower(), System.Web.HttpUtility.HtmlEncode(msg))));
     }
 }

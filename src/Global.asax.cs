@@ -37,7 +37,7 @@ namespace UploadFile
                 string versaoBanco = null;
                 if (existTableSistema)
                 {
-                    versaoBanco = (string)dataProvider.ExecuteScalar("SELECT NULLIF(versao, '') FROM renleren_uploadfile.sistema");
+                    versaoBanco = dataProvider.ExecuteScalar("SELECT NULLIF(versao, '') FROM renleren_uploadfile.sistema") as string;
                 }
                 if (versaoBanco == null || Version.Parse(versaoBanco) < Version.Parse("1.1"))
                 {

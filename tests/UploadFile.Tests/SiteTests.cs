@@ -15,13 +15,23 @@ namespace UploadFile.Tests
         private readonly string run = Guid.NewGuid().ToString("N");
 
         [Fact]
-        public void FirstRequestInstallsTheSchema()
+        public void FirstRequestInstallsTheSchemaAndARestartUpgradesAnEmptyVersion()
         {
             Get("?usuario=7");
 
             Assert.Equal(true, dataProvider.ExecuteScalar("SELECT to_regclass('arquivotextoupload') IS NOT NULL"
                 + " AND to_regclass('arquivoupload_idarquivo') IS NOT NULL"
                 + " AND to_regprocedure('fnc_arquivotextoupload_processar(bigint, text)') IS NOT NULL"));
+
+            // A changed Web.config (src/, five folders above bin/Debug/net48) restarts the site, and its start runs again.
+            dataProvider.ExecuteNonQuery("DELETE FROM sistema; INSERT INTO sistema (versao) VALUES ('')");
+            System.IO.File.SetLastWriteTime(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/Web.config"), DateTime.Now);
+            for (int i = 0; i < 30 && "".Equals(dataProvider.ExecuteScalar("SELECT versao FROM sistema")); i++)
+            {
+                System.Threading.Thread.Sleep(1000);
+                Get("?usuario=7");
+            }
+            Assert.Equal("1.1.0.0", dataProvider.ExecuteScalar("SELECT versao FROM sistema"));
         }
 
         [Fact]
@@ -56,9 +66,9 @@ namespace UploadFile.Tests
         {
             Assert.Contains("<li class=\"warning\">", Post("?usuario=7", Tuple.Create(run + "vazio.txt", new byte[0])));
 
-            string page = Post("?usuario=7&processo=te%22ste", Tuple.Create(run + "aspas.txt", Encoding.UTF8.GetBytes("linha")));
-            Assert.Contains("<li class=\"error\">" + run + "aspas.txt: ", page);
-            Assert.Equal("", Lines(run + "aspas.txt"));
+            string page = Post("?usuario=7&processo=te%22ste", Tuple.Create(run + "<aspas>.txt", Encoding.UTF8.GetBytes("linha")));
+            Assert.Contains("<li class=\"error\">" + run + "&lt;aspas&gt;.txt: ", page);
+            Assert.Equal("", Lines(run + "<aspas>.txt"));
 
             Post("?usuario=x", Tuple.Create(run + "anonimo.txt", Encoding.UTF8.GetBytes("linha")));
             Assert.Equal("linha/", Lines(run + "anonimo.txt"));
