@@ -35,7 +35,7 @@ namespace UploadFile
             {
                 conn.Open();
 
-                NpgsqlCommand cmd = (NpgsqlCommand)conn.CreateCommand();
+                NpgsqlCommand cmd = conn.CreateCommand();
                 cmd.CommandText = sqlCommand;
 
                 cmd.ExecuteNonQuery();
@@ -60,7 +60,7 @@ namespace UploadFile
             {
                 conn.Open();
 
-                NpgsqlCommand cmd = (NpgsqlCommand)conn.CreateCommand();
+                NpgsqlCommand cmd = conn.CreateCommand();
                 cmd.CommandText = sqlCommand;
 
                 return cmd.ExecuteScalar();

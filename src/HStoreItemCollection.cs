@@ -75,7 +75,7 @@ namespace UploadFile
         {
             foreach (string key in namedCollection.Keys)
             {
-                this.Add(key, namedCollection[key]?.ToString());
+                this.Add(key, namedCollection[key]);
             }
             return this;
         }

@@ -59,7 +59,7 @@ namespace UploadFile
         private long GetIdArquivo(NpgsqlConnection conn)
         {
             string sqlCommand = "SELECT NEXTVAL('arquivoupload_idarquivo')";
-            var cmd = (NpgsqlCommand)conn.CreateCommand();
+            var cmd = conn.CreateCommand();
             cmd.CommandText = sqlCommand;
             return Convert.ToInt64(cmd.ExecuteScalar());
         }
@@ -88,7 +88,7 @@ namespace UploadFile
             var hstoreArgs = args.ToString();
             var sqlCommand = string.Format("SELECT fnc_arquivotextoupload_processar({0}, @argumentos::TEXT)", this.IdArquivo);
 
-            var cmd = (NpgsqlCommand)conn.CreateCommand();
+            var cmd = conn.CreateCommand();
             cmd.CommandText = sqlCommand;
             cmd.Parameters.AddWithValue("@argumentos", hstoreArgs);
 
