@@ -23,9 +23,9 @@ namespace UploadFile
         { 
         }
 
-        public DataProvider(string connectionStrng)
+        public DataProvider(string connectionString)
         {
-            _connectionString = connectionStrng;
+            _connectionString = connectionString;
         }
 
         public void ExecuteNonQuery(string sqlCommand)

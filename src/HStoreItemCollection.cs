@@ -31,9 +31,9 @@ namespace UploadFile
         public HStoreItemCollection()
         { }
 
-        public HStoreItemCollection(IDictionary sourceDicitonary)
+        public HStoreItemCollection(IDictionary sourceDictionary)
         {
-            this.Fill(sourceDicitonary);
+            this.Fill(sourceDictionary);
         }
 
         public HStoreItemCollection(NameValueCollection namedCollection)
